@@ -267,7 +267,7 @@ namespace WcfRestService
                     row.TaxDivided = req.LineItem[i].TaxDivided;
                     row.DescriptionForSpecialSale = req.LineItem[i].DescriptionForSpecialSale;
                     row.DifferenceForSpecialSale = req.LineItem[i].DifferenceForSpecialSale;
-                    row.PromotionCodeForSpecialSale = req.LineItem[i].DifferenceForSpecialSale;
+                    row.PromotionCodeForSpecialSale = req.LineItem[i].PromotionCodeForSpecialSale;
                     row.Amount = req.LineItem[i].Amount;
                     row.PriceType = req.LineItem[i].PriceType;
                     row.TaxGroupCode = req.LineItem[i].TaxGroupCode;
