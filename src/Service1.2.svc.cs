@@ -132,7 +132,7 @@ namespace WcfRestService
             String[] paramVal = { sendmessage };    //Post的參數內容
 
             token = String.Format("Bearer {0}", access_token);
-            if (HttpPost("https://notify-api.line.me/api/notify", paramName, paramVal, ref resCode, token) == CONST_SUCCEED)
+            if (HttpPost(System.Web.Configuration.WebConfigurationManager.AppSettings["LineNotifyApi"], paramName, paramVal, ref resCode, token) == CONST_SUCCEED)
             {
                 JObject jObject = JObject.Parse(resCode);
                 String[] key = jObject.Properties().Select(item => item.Name.ToString()).ToArray();

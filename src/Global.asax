@@ -1,0 +1,1 @@
+<%@ Application Inherits="WcfRestService.Global" Language="C#" %>
