@@ -7,7 +7,7 @@ set -e
 cd "$(dirname "$0")"
 root=$PWD
 mkdir -p run
-for pid in run/*.pid; do [ -e "$pid" ] && kill "$(cat "$pid")" 2>/dev/null; rm -f "$pid"; done
+for pid in run/*.pid; do [ -e "$pid" ] && kill "$(cat "$pid")" 2>/dev/null || true; rm -f "$pid"; done
 
 dotnet build src -nologo -v q
 dotnet build stubs/LineNotify -nologo -v q
