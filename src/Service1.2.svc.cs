@@ -394,6 +394,7 @@ namespace WcfRestService
                 _result.ResCode = "9999";
                 _result.ResMessage = "失敗";
                 _result.TokenInfoSaleData.Result = exp.Message.ToString();
+                new NEWPMSlib.mainfunc().FTU_delTransactionData(_result.Token);
             }
             return _result;
         }

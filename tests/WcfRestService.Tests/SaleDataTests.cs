@@ -60,5 +60,6 @@ public class SaleDataTests
         var answer = Upload(Guid.NewGuid().ToString("N"), "");
 
         Assert.Equal("9999", answer.Element(Api + "ResCode")!.Value);
+        Assert.Equal("0,0,0,0,0,0", RowsUnder(answer.Element(Api + "Token")!.Value));
     }
 }
