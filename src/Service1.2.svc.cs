@@ -187,7 +187,7 @@ namespace WcfRestService
             try
             {
                 _result.Token = System.Guid.NewGuid().ToString("D");
-                _result.TransactionDate = String.Format("{0} {1}:00", DateTime.Now.ToString("yyyy-MM-dd"), DateTime.Now.ToShortTimeString().ToString());
+                _result.TransactionDate = String.Format("{0} {1}:00", DateTime.Now.ToString("yyyy-MM-dd"), DateTime.Now.ToString("HH:mm"));
                 _result.ResCode = "0000";
                 _result.ResMessage = "成功";
                 //回應交易基本資料
@@ -506,7 +506,7 @@ namespace WcfRestService
                 _result.APIKey = "";
                 _result.SecureKey = "";
                 _result.returnCode = "1006";
-                _result.returnDateTime = DateTime.Now.ToString("yyyy-MM-dd hh:mm:00");
+                _result.returnDateTime = DateTime.Now.ToString("yyyy-MM-dd HH:mm:00");
                 _result.returnMessage = "通報未定義";
                 return _result;
             }
@@ -541,7 +541,7 @@ namespace WcfRestService
                     _result.APIKey = "";
                     _result.SecureKey = "";
                     _result.returnCode = "1005";
-                    _result.returnDateTime = DateTime.Now.ToString("yyyy-MM-dd hh:mm:00");
+                    _result.returnDateTime = DateTime.Now.ToString("yyyy-MM-dd HH:mm:00");
                     _result.returnMessage = exp.ToString();
                     return _result;
                 }
@@ -551,7 +551,7 @@ namespace WcfRestService
                 _result.APIKey = "";
                 _result.SecureKey = "";
                 _result.returnCode = "1007";
-                _result.returnDateTime = DateTime.Now.ToString("yyyy-MM-dd hh:mm:00");
+                _result.returnDateTime = DateTime.Now.ToString("yyyy-MM-dd HH:mm:00");
                 _result.returnMessage = "POS通報未註冊任何人";
                 return _result;
             }
@@ -590,7 +590,7 @@ namespace WcfRestService
                     _result.APIKey = "";
                     _result.SecureKey = "";
                     _result.returnCode = "1005";
-                    _result.returnDateTime = DateTime.Now.ToString("yyyy-MM-dd hh:mm:00");
+                    _result.returnDateTime = DateTime.Now.ToString("yyyy-MM-dd HH:mm:00");
                     _result.returnMessage = exp.ToString();
                     return _result;
                 }
@@ -600,7 +600,7 @@ namespace WcfRestService
                 _result.APIKey = "";
                 _result.SecureKey = "";
                 _result.returnCode = "1008";
-                _result.returnDateTime = DateTime.Now.ToString("yyyy-MM-dd hh:mm:00");
+                _result.returnDateTime = DateTime.Now.ToString("yyyy-MM-dd HH:mm:00");
                 _result.returnMessage = "POS通報未找到相符合訊息定義";
                 return _result;
             }
@@ -664,7 +664,7 @@ namespace WcfRestService
             _result.APIKey = "";
             _result.SecureKey = "";
             _result.returnCode = "0000";
-            _result.returnDateTime = DateTime.Now.ToString("yyyy-MM-dd hh:mm:00");
+            _result.returnDateTime = DateTime.Now.ToString("yyyy-MM-dd HH:mm:00");
             _result.returnMessage = srt;
             return _result;
         }
