@@ -187,7 +187,7 @@ namespace WcfRestService
             try
             {
                 _result.Token = System.Guid.NewGuid().ToString("D");
-                _result.TransactionDate = String.Format("{0} {1}:00", DateTime.Now.ToString("yyyy-MM-dd"), DateTime.Now.ToString("HH:mm"));
+                _result.TransactionDate = DateTime.Now.ToString("yyyy-MM-dd HH:mm:00");
                 _result.ResCode = "0000";
                 _result.ResMessage = "成功";
                 //回應交易基本資料
