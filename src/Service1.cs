@@ -494,8 +494,8 @@ namespace WcfRestService
             NEWPMSlib.mainfunc m = new NEWPMSlib.mainfunc();
             String Proc_id = "JsonSelectLINE2POS";
             Int32 vlen = 0;
-            Int32 count = 0;
             Int32 successCount = 0;
+            Int32 failureCount = 0;
             List<string> reRes = new List<string>();
 
             //取得附掛APP的APIKEY
@@ -648,17 +648,17 @@ namespace WcfRestService
                 if (_oRes.Length > 0)
                 {
                     reRes.Add(_oRes);
-                    successCount++;
+                    failureCount++;
                 }
-                else count++;
+                else successCount++;
             }
 
             //合併發送結果
             String srt = String.Empty;
-            if (reRes.Count == 0) srt = String.Format("發送完成，成功 {0} 筆，失敗 {1} 筆。", count, successCount);
+            if (reRes.Count == 0) srt = String.Format("發送完成，成功 {0} 筆，失敗 {1} 筆。", successCount, failureCount);
             else
             {
-                srt += String.Format("發送完成，成功 {0} 筆，失敗 {1} 筆。", count, successCount) + Environment.NewLine;
+                srt += String.Format("發送完成，成功 {0} 筆，失敗 {1} 筆。", successCount, failureCount) + Environment.NewLine;
                 for (int i = 0; i < reRes.Count; i++) srt += reRes[i].ToString() + Environment.NewLine;
             }
             _result.APIKey = "";
