@@ -201,7 +201,7 @@ namespace WcfRestService
 
                 //建置Class新增306系列交易資料
                 NEWPMSlib.mainfunc m = new NEWPMSlib.mainfunc();
-                int intSucceed = 0;
+                int intSucceed = CONST_SUCCEED;
 
                 //新增交易-銷售表頭 (WcfFTU_SalesHeader)
                 webapilib.ServiceResultStatus statusSalesHeader = new webapilib.ServiceResultStatus() { ServiceName = "", ServiceMessage = "", ServiceStatus = CONST_SUCCEED };
@@ -234,7 +234,7 @@ namespace WcfRestService
                 _dtSalesHeader.IsUseCarrier = req.SalesHeader.IsUseCarrier;
                 _dtSalesHeader.REPTYPE = req.SalesHeader.REPTYPE;    //*** 2018/11/09 第一階段_POS輿企業資通訊作業規範版本2.6.0才提供
                 statusSalesHeader = m.insSalesHeader(_dtSalesHeader);
-                if (statusSalesHeader.ServiceStatus != CONST_SUCCEED) intSucceed = 1;
+                if (statusSalesHeader.ServiceStatus != CONST_SUCCEED) intSucceed = CONST_FAILURE;
 
                 //新增交易-銷售明細 (WcfFTU_LineItem)
                 webapilib.ServiceResultStatus statusLineItem = new webapilib.ServiceResultStatus() { ServiceName = "", ServiceMessage = "", ServiceStatus = CONST_SUCCEED };
@@ -299,7 +299,7 @@ namespace WcfRestService
                 if (_dtLineItem.Count > 0)
                 {
                     statusLineItem = m.insLineItem(_dtLineItem);
-                    if (statusLineItem.ServiceStatus != CONST_SUCCEED) intSucceed = 1;
+                    if (statusLineItem.ServiceStatus != CONST_SUCCEED) intSucceed = CONST_FAILURE;
                 }
 
                 //新增交易-稅資料 (WcfFTU_Tax)
@@ -313,7 +313,7 @@ namespace WcfRestService
                 _dtTax.TargetQuantity = req.Tax.TargetQuantity;
                 _dtTax.TaxAmount = req.Tax.TaxAmount;
                 statusTax = m.insTax(_dtTax);
-                if (statusTax.ServiceStatus != CONST_SUCCEED) intSucceed = 1;
+                if (statusTax.ServiceStatus != CONST_SUCCEED) intSucceed = CONST_FAILURE;
 
                 //新增交易-付款資料 (WcfFTU_Payment)
                 webapilib.ServiceResultStatus statusPayment = new webapilib.ServiceResultStatus() { ServiceName = "", ServiceMessage = "", ServiceStatus = CONST_SUCCEED };
@@ -338,7 +338,7 @@ namespace WcfRestService
 
                 _dtPayment.CardNumber = req.Payment.CardNumber; //***2018/11/13第一階段流水號5.3.1.1版才提供 原先稱為OtherMedia，該版參考項目規格提供欄位名稱為CardNumber
                 statusPayment = m.insPayment(_dtPayment);
-                if (statusPayment.ServiceStatus != CONST_SUCCEED) intSucceed = 1;
+                if (statusPayment.ServiceStatus != CONST_SUCCEED) intSucceed = CONST_FAILURE;
 
                 //新增交易-交易表頭 (WcfFTU_TransactionHeader)
                 webapilib.ServiceResultStatus statusTransactionHeader = new webapilib.ServiceResultStatus() { ServiceName = "", ServiceMessage = "", ServiceStatus = CONST_SUCCEED };
@@ -360,7 +360,7 @@ namespace WcfRestService
                 _dtTransactionHeader.ShiftCount = req.TransactionHeader.ShiftCount;
                 _dtTransactionHeader.SaleType = req.TransactionHeader.SaleType;
                 statusTransactionHeader = m.insTransactionHeader(_dtTransactionHeader);
-                if (statusTransactionHeader.ServiceStatus != CONST_SUCCEED) intSucceed = 1;
+                if (statusTransactionHeader.ServiceStatus != CONST_SUCCEED) intSucceed = CONST_FAILURE;
 
                 //新增交易-統編 (WcfFTU_Company)
                 webapilib.ServiceResultStatus statusCompany = new webapilib.ServiceResultStatus() { ServiceName = "", ServiceMessage = "", ServiceStatus = CONST_SUCCEED };
@@ -370,7 +370,7 @@ namespace WcfRestService
                 _dtCompany.TransactionNo = req.Company.TransactionNo;
                 _dtCompany.CompanyTaxIdNumber = req.Company.CompanyTaxIdNumber;
                 statusCompany = m.insCompany(_dtCompany);
-                if (statusCompany.ServiceStatus != CONST_SUCCEED) intSucceed = 1;
+                if (statusCompany.ServiceStatus != CONST_SUCCEED) intSucceed = CONST_FAILURE;
 
                 //判斷交易是否成功
                 if (intSucceed != CONST_SUCCEED)
@@ -421,7 +421,7 @@ namespace WcfRestService
             };
 
             NEWPMSlib.mainfunc m = new NEWPMSlib.mainfunc();
-            int intSucceed = 0;
+            int intSucceed = CONST_SUCCEED;
 
             //新增交易-轉檔記錄Log (WcfFTU_TransactionDatalog)
             intSucceed = m.FTU_insTransactionDatalog(log);
@@ -452,7 +452,7 @@ namespace WcfRestService
             };
 
             NEWPMSlib.mainfunc m = new NEWPMSlib.mainfunc();
-            int intSucceed = 0;
+            int intSucceed = CONST_SUCCEED;
 
             //查詢轉檔記錄 (WcfFTU_TransactionDatalog)
             intSucceed = m.FTU_qryTransactionDatalog(log);
