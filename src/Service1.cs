@@ -101,7 +101,7 @@ namespace WcfRestService
                 {
                     stream.Write(data, 0, data.Length);
                 }
-                using (var response = (httpReq.GetResponse() as HttpWebResponse))
+                using (var response = httpReq.GetResponse() as HttpWebResponse)
                 {
                     System.IO.StreamReader sr = new System.IO.StreamReader(response.GetResponseStream());
                     resCode = sr.ReadToEnd();
@@ -135,7 +135,7 @@ namespace WcfRestService
             if (HttpPost(System.Web.Configuration.WebConfigurationManager.AppSettings["LineNotifyApi"], paramName, paramVal, ref resCode, token) == CONST_SUCCEED)
             {
                 JObject jObject = JObject.Parse(resCode);
-                String[] key = jObject.Properties().Select(item => item.Name.ToString()).ToArray();
+                String[] key = jObject.Properties().Select(item => item.Name).ToArray();
                 String[] value = jObject.Properties().Select(item => item.Value.ToString()).ToArray();
 
                 if (value != null)
@@ -393,7 +393,7 @@ namespace WcfRestService
             {
                 _result.ResCode = "9999";
                 _result.ResMessage = "失敗";
-                _result.TokenInfoSaleData.Result = exp.Message.ToString();
+                _result.TokenInfoSaleData.Result = exp.Message;
                 new NEWPMSlib.mainfunc().FTU_delTransactionData(_result.Token);
             }
             return _result;
@@ -659,7 +659,7 @@ namespace WcfRestService
             else
             {
                 srt += String.Format("發送完成，成功 {0} 筆，失敗 {1} 筆。", successCount, failureCount) + Environment.NewLine;
-                for (int i = 0; i < reRes.Count; i++) srt += reRes[i].ToString() + Environment.NewLine;
+                for (int i = 0; i < reRes.Count; i++) srt += reRes[i] + Environment.NewLine;
             }
             _result.APIKey = "";
             _result.SecureKey = "";
